@@ -38,12 +38,8 @@ namespace Subassembly {
             bool needsCompile = false;
             if (!File.Exists(proxyDllPath)) {
                 needsCompile = true;
-            } else {
-                // When the library exists but the template does not, the constructor returns early
-                // without loading the library, leaving every method handle null.
-                if (!File.Exists(templatePath)) {
-                    return;
-                }
+            } else if (File.Exists(templatePath)) {
+                // The age is compared only when a template is there; without one the library is loaded as it is.
                 DateTime proxyWriteTime = File.GetLastWriteTime(proxyDllPath);
                 DateTime templateWriteTime = File.GetLastWriteTime(templatePath);
                 // Only a library strictly older than the template is rebuilt; equal timestamps

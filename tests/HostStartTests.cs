@@ -41,7 +41,7 @@ public class HostStartTests : IDisposable {
     }
 
     [Fact]
-    public void ProxyIsRebuiltOnlyWhenOlderThanTemplate() {
+    public void ProxyIsRebuiltOnlyWhenOlderThanTemplateAndKeptWithoutTemplate() {
         Start();
         File.WriteAllText(Template, File.ReadAllText(Template).Replace("%Version_Proxy%", "changed"));
         DateTime templateTime = new DateTime(2026, 1, 1, 0, 0, 0, DateTimeKind.Utc);
@@ -49,6 +49,8 @@ public class HostStartTests : IDisposable {
         File.SetLastWriteTimeUtc(Proxy, templateTime);
         Assert.Contains("Draw" + Filled, Start().Output);
         File.SetLastWriteTimeUtc(Proxy, templateTime.AddMinutes(-1));
+        Assert.Contains("Draw DroppedKerb_K2D ac2d1464392446e98ce54a71f14de4c5 changed", Start().Output);
+        File.Delete(Template);
         Assert.Contains("Draw DroppedKerb_K2D ac2d1464392446e98ce54a71f14de4c5 changed", Start().Output);
     }
 
