@@ -73,8 +73,7 @@ namespace Subassembly {
         }
 
         private static void InitializeMethods(string dllFile) {
-            // Any load or lookup failure is swallowed, leaving the fields null; calls to Draw and
-            // the Get methods then throw NullReferenceException.
+            // Any load or lookup failure fails the type initializer with its cause.
             try {
                 Assembly proxyAssembly = Assembly.LoadFrom(dllFile);
                 // Passing true makes a missing type throw here rather than return null.
@@ -84,7 +83,8 @@ namespace Subassembly {
                 _GetInputParametersMethod = proxyType.GetMethod("GetInputParameters");
                 _GetOutputParametersMethod = proxyType.GetMethod("GetOutputParameters");
                 _subassemblyProxy = Activator.CreateInstance(proxyType);
-            } catch (Exception) {
+            } catch (Exception ex) {
+                throw new ApplicationException("Failed to load proxy library " + dllFile, ex);
             }
         }
 
